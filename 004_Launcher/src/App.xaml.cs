@@ -379,20 +379,20 @@ namespace Launcher
             Application.Current.Shutdown();
         }
 
-        public static void StartProcess(string filePath, string parameter)
+        public static Process StartProcess(string filePath, string parameter)
         {
-            // The call returns silently when the path does not exist, so no process is started,
-            // although the caller still shuts down.
+            // The call returns null when the path does not exist, so no process is started,
+            // although Application_Restart still shuts down.
             if (!Directory.Exists(filePath) && !File.Exists(filePath))
             {
-                return;
+                return null;
             }
             var processInfo = new ProcessStartInfo(filePath)
             {
                 WindowStyle = ProcessWindowStyle.Normal,
                 Arguments = parameter,
             };
-            Process.Start(processInfo);
+            return Process.Start(processInfo);
         }
 
         private void Application_SessionEnding(object sender, SessionEndingCancelEventArgs e)

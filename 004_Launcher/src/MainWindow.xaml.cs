@@ -51,6 +51,15 @@ namespace Launcher
             //ローカライズ適用
             InitializeString();
 
+            // タスクトレイのアイコン(左クリックで復帰、メニューの Exit で終了)
+            _notifyIcon = new System.Windows.Forms.NotifyIcon();
+            _notifyIcon.Icon = System.Drawing.SystemIcons.Application;
+            _notifyIcon.Text = Title;
+            _notifyIcon.ContextMenuStrip = new System.Windows.Forms.ContextMenuStrip();
+            _notifyIcon.ContextMenuStrip.Items.Add(exitBtn.Content.ToString(), null, exitItem_Click);
+            _notifyIcon.MouseClick += _notifyIcon_MouseClick;
+            _notifyIcon.Visible = true;
+
             //リソース（スタイル）の適用
             App.SetResources(Resources);
 
@@ -289,6 +298,7 @@ namespace Launcher
             }
 
             //画面を閉じればアプリケーションも終了します
+            _notifyIcon?.Dispose();
             Application.Current.Shutdown();
         }
 

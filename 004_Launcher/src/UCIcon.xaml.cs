@@ -47,6 +47,18 @@ namespace Launcher
             this.lblTitle.Content = AppCommon.GetLocalizeString(App.IsIniSectionName, "ItemName", App.IsLangFilePath, this.lblTitle.Content.ToString());
         }
 
+        /// <summary>
+        /// 言語ファイルの key の文言を表示します。res\key.png があればその画像、無ければ文言をボタンに出します。
+        /// </summary>
+        internal void SetItem(string key, string defStr)
+        {
+            this.lblTitle.Content = AppCommon.GetLocalizeString(App.IsIniSectionName, key, App.IsLangFilePath, defStr);
+            if (!this.uCImageButton.SetImagePath(@".\res\" + key + ".png"))
+            {
+                this.uCImageButton.SetText(this.lblTitle.Content.ToString());
+            }
+        }
+
         static Boolean bmouseup = false;
         static Boolean blbuttonPressed = false;
 
