@@ -41,7 +41,7 @@ namespace Launcher
 
         internal void Initialize()
         {
-            lblTitle.Content = AppCommon.GetLocalizeString(App.IsIniSectionName, "Display", App.IsLangFilePath, lblTitle.Content.ToString());
+            lblTitle.Content = AppCommon.GetLocalizeString(App.IsIniSectionName, "DisplayTitle", App.IsLangFilePath, lblTitle.Content.ToString());
             iconBrightness.SetItem("Brightness", "Brightness");
             iconBuzzer.SetItem("Buzzer", "Buzzer");
             iconFrontUSB.SetItem("FrontUSB", "Front USB");

@@ -42,7 +42,7 @@ namespace Launcher
 
         internal void Initialize()
         {
-            lblTitle.Content = AppCommon.GetLocalizeString(App.IsIniSectionName, "PC", App.IsLangFilePath, lblTitle.Content.ToString());
+            lblTitle.Content = AppCommon.GetLocalizeString(App.IsIniSectionName, "PCTitle", App.IsLangFilePath, lblTitle.Content.ToString());
             iconDisplay.SetItem("Display", "Display");
             iconTabletPC.SetItem("TabletPC", "Tablet PC");
             // Tablet PC の設定は Windows 7 以降のみ
