@@ -118,6 +118,7 @@ namespace BLBrightSet
             if (!MachineControl.Initialize())
             {
                 this.Shutdown();
+                return;
             }
             ucCmdIndex = 0;
             // With no digit argument, the screen of the first device table entry is used.
@@ -129,8 +130,8 @@ namespace BLBrightSet
                     byte[] byteStr = Encoding.GetEncoding("Shift_JIS").GetBytes(e.Args[0]);
                     // Only the first byte of the first argument is read, and it must be an ASCII
                     // digit '0'..'7'. For example, "3" gives 0x33 - 0x30 = 3 and selects
-                    // DeviceTables[3], and "35" also gives 3.
-                    if (0x30 <= byteStr[0] && byteStr[0] < 0x38)
+                    // DeviceTables[3], and "35" also gives 3. An empty argument keeps entry 0.
+                    if (1 <= byteStr.Length && 0x30 <= byteStr[0] && byteStr[0] < 0x38)
                     {
                         ucCmdIndex = (byte)(byteStr[0] - 0x30);
                         ucDeskTopNum = MachineControl.DeviceTables[ucCmdIndex].ucScreenNo;

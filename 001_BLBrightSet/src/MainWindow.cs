@@ -72,6 +72,8 @@ namespace BLBrightSet
         {
             // Runs on every close path, including after OK and after a resolution change.
             client.OnCancel();
+            // The static event must not keep the closed window.
+            SystemEvents.DisplaySettingsChanged -= new EventHandler(this.SystemEvents_DisplaySettingsChanged);
         }
 
         private void OkBtn_Click(object sender, RoutedEventArgs e)
@@ -97,7 +99,7 @@ namespace BLBrightSet
 		/// <summary>
 		/// cScreenNum is 1-based. Zero or a number past the screen count selects the primary
 		/// screen. The window is moved while minimized and maximized again by the timer, so a
-		/// full-screen window fills the chosen monitor.
+		/// full-screen window fills the chosen monitor; otherwise the timer restores it.
 		/// </summary>
 		private void Change_Screen(byte cScreenNum) {
 			this.WindowState = WindowState.Minimized;
@@ -122,6 +124,8 @@ namespace BLBrightSet
 		private void DispatcherTimer_Tick(object sender, EventArgs e) {
 			if(App.IsFullScreen == true) {
 				this.WindowState = WindowState.Maximized;
+			} else {
+				this.WindowState = WindowState.Normal;
 			}
 			if(this.ScreenChangeTimer != null) {
 				this.ScreenChangeTimer.Stop();
