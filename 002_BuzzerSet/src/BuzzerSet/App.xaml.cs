@@ -78,11 +78,12 @@ namespace BuzzerSet
             if (!MachineControl.Initialize())
             {
                 Shutdown();
+                return;
             }
 
             // 第1引数の1文字目 '0'～'7' が表示するデバイスのIndex
             ucCmdIndex = 0;
-            if (1 <= e.Args.Length && '0' <= e.Args[0][0] && e.Args[0][0] < '8')
+            if (1 <= e.Args.Length && 1 <= e.Args[0].Length && '0' <= e.Args[0][0] && e.Args[0][0] < '8')
             {
                 ucCmdIndex = (byte)(e.Args[0][0] - '0');
             }

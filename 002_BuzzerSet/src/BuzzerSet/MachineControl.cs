@@ -230,9 +230,13 @@ namespace BuzzerSet
                 {
                     clkBzrEn = ClickBuzzerDisable;
                 }
-                // ANDing with true cannot change ret. The result therefore reflects only the
-                // power-on read, whatever happens with the click buzzer read.
+                // ANDing with true keeps the power-on result. A failed click buzzer read makes
+                // the result false below.
                 ret &= true;
+            }
+            else
+            {
+                ret = false;
             }
             Marshal.FreeHGlobal(ptrData);
 
@@ -292,6 +296,7 @@ namespace BuzzerSet
                 }
             }
             //***** クリックブザー *****
+            bool clkRet = false;
             if (NativeMethods.DispReadEEPROMDataEx(cmdIndex, (int)DISP_DATA_NO.CONFIG_INFO, OFFSETTOUCHBZRSET, DISPBUFSIZE, ptrData))
             {
                 Marshal.Copy(ptrData, bufData, 0, DISPBUFSIZE);
@@ -307,10 +312,9 @@ namespace BuzzerSet
 
                 if (bufData[0] == newData)
                 {
-                    // ret is simply set to true here, so the click buzzer result overwrites the
-                    // power-on result. The return value reflects only the later of the two steps
-                    // that set it.
-                    ret = true;
+                    // The click buzzer result is kept apart and ANDed into the power-on result
+                    // below, so SaveToDisp returns true only when both steps succeed.
+                    clkRet = true;
                 }
                 else
                 {
@@ -319,10 +323,11 @@ namespace BuzzerSet
                     Marshal.Copy(bufData, 0, ptrData, DISPBUFSIZE);
                     if (NativeMethods.DispWriteEEPROMDataEx(cmdIndex, (int)DISP_DATA_NO.CONFIG_INFO, OFFSETTOUCHBZRSET, DISPBUFSIZE, ptrData))
                     {
-                        ret = true;
+                        clkRet = true;
                     }
                 }
             }
+            ret &= clkRet;
             Marshal.FreeHGlobal(ptrData);
 
             //******************************************************************************

@@ -85,6 +85,8 @@ namespace BuzzerSet {
         /// <param name="sender"></param>
         /// <param name="e"></param>
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e) {
+            // The static event must not keep the closed window.
+            SystemEvents.DisplaySettingsChanged -= new EventHandler(this.SystemEvents_DisplaySettingsChanged);
         }
 
         /// <summary>
@@ -137,8 +139,8 @@ namespace BuzzerSet {
         /// </summary>
         /// <param name="screenNum">表示先ディスプレイ番号（0の場合はプライマリ）</param>
         private void Change_Screen(byte screenNum) {
-            // The window is minimized while it moves. It is restored to maximized on the timer
-            // tick, and only when the app runs full screen.
+            // The window is minimized while it moves. The timer tick restores it, maximized when
+            // the app runs full screen.
             WindowState = WindowState.Minimized;
 
             // Zero, or a number above the screens found, falls back to the primary screen. The
@@ -171,6 +173,9 @@ namespace BuzzerSet {
             // BuzzerSetはMainWindowの一つのみ想定
             if (App.IsFullScreen) {
                 WindowState = WindowState.Maximized;
+            }
+            else {
+                WindowState = WindowState.Normal;
             }
             if (this.screenChangeTimer != null) {
                 // This is a one-shot timer. It stops on the first tick so the window is not
