@@ -187,6 +187,7 @@ namespace FrontUSBSet
             if (!MachineControl.Initialize())
             {
                 Shutdown();
+                return;
             }
 
             // Entry 0 is the default when no usable argument is given.
@@ -196,11 +197,11 @@ namespace FrontUSBSet
             {
                 // Only the first byte of the first argument is read. '0' through '7' select
                 // entries 0 through 7, within ScreenNumMax. For example, "3" gives 0x33 - 0x30 =
-                // 3. Any other leading character keeps entry 0.
+                // 3. Any other leading character, or an empty argument, keeps entry 0.
                 if (1 <= e.Args.Length)
                 {
                     byte[] ucTempCommandLine = System.Text.Encoding.GetEncoding("Shift_JIS").GetBytes(e.Args[0]);
-                    if ('0' <= ucTempCommandLine[0]
+                    if (1 <= ucTempCommandLine.Length && '0' <= ucTempCommandLine[0]
                         && ucTempCommandLine[0] < '8')
                     {
                         ucCmdIndex = (byte)(ucTempCommandLine[0] - '0');

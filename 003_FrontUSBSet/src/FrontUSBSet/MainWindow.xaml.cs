@@ -85,6 +85,8 @@ namespace FrontUSBSet
         /// </summary>
         private void Window_Closing(object sender, CancelEventArgs e)
         {
+            // The static event must not keep the closed window.
+            SystemEvents.DisplaySettingsChanged -= new EventHandler(this.SystemEvents_DisplaySettingsChanged);
         }
 
         /// <summary>
@@ -134,8 +136,9 @@ namespace FrontUSBSet
         /// </summary>
         private void Change_Screen(byte cScreenNum)
         {
-            // The window is minimized before it is moved, and the timer restores maximized state
-            // after the move, so the maximize lands on the target monitor instead of the old one.
+            // The window is minimized before it is moved, and the timer restores it (maximized
+            // in full screen) after the move, so the maximize lands on the target monitor instead
+            // of the old one.
             this.WindowState = System.Windows.WindowState.Minimized;      //一度最小化してもとにもどす。
 
             // Monitor numbers count from 1 and 0 means the primary monitor. A number above the
@@ -172,6 +175,8 @@ namespace FrontUSBSet
         {
             if (App.IsFullScreen == true)
                 this.WindowState = System.Windows.WindowState.Maximized;    //表示位置を変更した後にフルスクリーンにする
+            else
+                this.WindowState = System.Windows.WindowState.Normal;
 
             if (ScreenChangeTimer != null)
                 ScreenChangeTimer.Stop();               //タイマー終了
