@@ -278,9 +278,8 @@ namespace Launcher
         private void Application_Startup(object sender, StartupEventArgs e)
         {
             // The working directory is set to the folder of the executable so that relative paths
-            // such as the locale folder resolve the same way however the program was started. This
-            // only works while the file is named iLauncher.exe.
-            System.IO.Directory.SetCurrentDirectory(System.Reflection.Assembly.GetEntryAssembly().Location.Replace(@"\iLauncher.exe", ""));
+            // such as the locale folder resolve the same way however the program was started.
+            System.IO.Directory.SetCurrentDirectory(Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location));
             mutex = new Mutex(false, AppMutexName);
             //起動パラメータのチェック
             //パラメータ確認
@@ -291,10 +290,9 @@ namespace Launcher
                 // result each time.
                 if (1 <= e.Args.Length)
                 {
-                    // An empty first argument gives an empty byte array, so indexing byte 0 would
-                    // throw here.
+                    // An empty first argument gives an empty byte array, which also falls back to 0.
                     byte[] byteArrayCh = System.Text.Encoding.GetEncoding("Shift_JIS").GetBytes(e.Args[0]);
-                    if(byteArrayCh[0] >= '0' && byteArrayCh[0] < '0'+ App.ScreenNumMax){
+                    if(byteArrayCh.Length >= 1 && byteArrayCh[0] >= '0' && byteArrayCh[0] < '0'+ App.ScreenNumMax){
                             ucCmdIndex = (byte)(byteArrayCh[0] - '0');
                     }else{
                             ucCmdIndex = 0;

@@ -49,8 +49,7 @@ namespace Launcher
         }
 
         /// <summary>
-        /// 起動したプログラムが終わるまでは次のクリックを受け付けません
-        /// (タッチはマウス押下にも変換され、IconClicked が2回来るため)。
+        /// 起動したプログラムが終わるまでは次のクリックを受け付けません。
         /// </summary>
         private void Icon_IconClicked(object sender, RoutedEventArgs e)
         {

@@ -36,6 +36,12 @@ namespace Launcher
         private Boolean WindowHide = false;
 
         /// <summary>
+        /// Set by Exit while a display reset is pending: ServiceRestart_Tick then shuts down
+        /// instead of restarting the launcher.
+        /// </summary>
+        private bool exitAfterReset = false;
+
+        /// <summary>
         /// One reset request flag per display index 0-7. Message 1026 sets a flag and
         /// DisplayRestart_Tick clears it.
         /// </summary>
@@ -288,12 +294,13 @@ namespace Launcher
                 
                 if (DisplayRestartTimer != null)
                 {
-                    // The reset timer is started here, but Shutdown follows straight away, so the
-                    // tick may never run.
+                    // The reset runs first; ServiceRestart_Tick shuts the launcher down after it.
                     ConfirmScreenTimer.Stop();
 
+                    exitAfterReset = true;
                     DisplayRestartTimer.Interval = TimeSpan.FromMilliseconds(1000);
                     DisplayRestartTimer.Start();
+                    return;
                 }
             }
 
@@ -402,7 +409,7 @@ namespace Launcher
             return flg;
         }
 
-        private void DisplayRestart_Tick(System.Object sender, EventArgs e)
+        private async void DisplayRestart_Tick(System.Object sender, EventArgs e)
         {
             bool flg = false;
 
@@ -463,8 +470,8 @@ namespace Launcher
                         break;
                     }
 
-                    // 100mc待つ
-                    System.Threading.Thread.Sleep(100);
+                    // 100mc待つ (the window keeps answering while it waits)
+                    await System.Threading.Tasks.Task.Delay(100);
                 }
             }
 
@@ -524,6 +531,11 @@ namespace Launcher
 
                 // Application 再起動する
                 _notifyIcon?.Dispose();
+                if (exitAfterReset)
+                {
+                    Application.Current.Shutdown();
+                    return;
+                }
                 App.Application_Restart();
             }
         }

@@ -80,10 +80,15 @@ namespace Launcher
         }
         /// <summary>
         /// The click is raised on press, in the preview phase, before the inner button sees the
-        /// input. A touch may also be promoted to a mouse press, which would raise the event twice.
+        /// input. A touch is also promoted to a mouse press; that press comes from a touch tablet
+        /// device and is skipped, because the touch down has already raised the event.
         /// </summary>
         private void Icon_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
+            if (e.StylusDevice != null && e.StylusDevice.TabletDevice.Type == TabletDeviceType.Touch)
+            {
+                return;
+            }
             RaiseIconClickedEvent();
         }
         private void Icon_PreviewTouchDown(object sender, TouchEventArgs e)
