@@ -328,7 +328,7 @@ namespace ILauncherSet
 
             Initialize();
              
-            if( !MachineControl.Initialize() ) Shutdown();
+            if( !MachineControl.Initialize() ) { Shutdown(); return; }
 
             cmdIndex   = 0;
             // Entry 0 sets the screen unless a valid first argument picks another entry below.
@@ -343,8 +343,9 @@ namespace ILauncherSet
                 byte[] code = Encoding.GetEncoding("Shift_JIS").GetBytes(e.Args[0]);
 
                 // Only the first byte is checked. The digits '0' to '7' (0x30 to 0x37) select
-                // device table entries 0 to 7, so "3" gives index 3 and "12" gives index 1.
-                if (0x30 <= code[0] && code[0] < 0x38)
+                // device table entries 0 to 7, so "3" gives index 3 and "12" gives index 1. An
+                // empty argument keeps entry 0.
+                if (1 <= code.Length && 0x30 <= code[0] && code[0] < 0x38)
                 {
                     cmdIndex = (byte)(code[0] - 0x30);
                     desktopNum = MachineControl.DeviceTables[cmdIndex].ucScreenNo;

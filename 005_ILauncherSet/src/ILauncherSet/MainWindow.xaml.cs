@@ -86,6 +86,13 @@ namespace ILauncherSet {
 		}
 
 		/// <summary>
+		/// 閉じたウィンドウを静的イベントに残さない
+		/// </summary>
+		private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e) {
+			SystemEvents.DisplaySettingsChanged -= new EventHandler(this.SystemEvents_DisplaySettingsChanged);
+		}
+
+		/// <summary>
 		/// cScreenNum は1から。0やスクリーン数を超える番号はプライマリに表示する。
 		/// </summary>
 		private void Change_Screen(byte cScreenNum) {
@@ -106,11 +113,13 @@ namespace ILauncherSet {
 		}
 
 		/// <summary>
-		/// 移動後に一度だけ最大化する
+		/// 移動後に一度だけ最大化する(フルスクリーンでなければ元に戻す)
 		/// </summary>
 		private void ScreenChangeTimer_Tick(object sender, EventArgs e) {
 			if(App.IsFullScreen) {
 				this.WindowState = WindowState.Maximized;
+			} else {
+				this.WindowState = WindowState.Normal;
 			}
 			screenChangeTimer.Stop();
 		}
